@@ -25,7 +25,7 @@ namespace BepInEx
             Logger = new ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
         }
 
-        public ManualLogSource Logger { get; }
+        protected ManualLogSource Logger { get; }
     }
 }
 
