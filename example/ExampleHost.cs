@@ -76,7 +76,7 @@ public static class ExampleHost
         return language;
     }
 
-    private static Transform AddChild(Transform parent, string name)
+    public static Transform AddChild(Transform parent, string name)
     {
         var child = new GameObject(name).transform;
         child.SetParent(parent);

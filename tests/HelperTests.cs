@@ -1,4 +1,5 @@
 using RoR2;
+using static Example.ExampleHost;
 using UnityEngine;
 using Xunit;
 
@@ -6,13 +7,6 @@ namespace DemomanEnforcer.Tests;
 
 public class HelperTests
 {
-    private static Transform AddChild(Transform parent, string name)
-    {
-        var child = new GameObject(name).transform;
-        child.SetParent(parent);
-        return child;
-    }
-
     /// <summary>A model root with a ModelSkinController, as the components below expect.</summary>
     private static Transform NewModel() => new GameObject("mdl").WithComponent<ModelSkinController>().transform;
 
