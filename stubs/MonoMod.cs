@@ -13,7 +13,8 @@ namespace MonoMod.RuntimeDetour.HookGen
     public static class HookEndpointManager
     {
         private static readonly Harmony harmony = new("MonoMod.RuntimeDetour.HookGen");
-        private static readonly Dictionary<MethodBase, List<Delegate>> hooks = [];
+        // Each hook with its orig, built once when the hook is added.
+        private static readonly Dictionary<MethodBase, List<(Delegate hook, Delegate orig)>> hooks = [];
 
         // Set by orig just before it calls the method, so that the prefix lets the body run.
         [ThreadStatic]
@@ -26,7 +27,16 @@ namespace MonoMod.RuntimeDetour.HookGen
                 hooks[method] = methodHooks = [];
                 harmony.Patch(method, prefix: new HarmonyMethod(typeof(HookEndpointManager).GetMethod(nameof(Prefix), BindingFlags.NonPublic | BindingFlags.Static)));
             }
-            methodHooks.Add(hook);
+            var index = methodHooks.Count;
+            var origType = hook.Method.GetParameters()[0].ParameterType;
+            var parameters = origType.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+            Action<object[]> next = method.IsStatic
+                ? origArgs => CallHook(method, index - 1, null, origArgs)
+                : origArgs => CallHook(method, index - 1, origArgs[0], origArgs.Skip(1).ToArray());
+            var orig = Expression.Lambda(origType,
+                Expression.Invoke(Expression.Constant(next), Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object))))),
+                parameters).Compile();
+            methodHooks.Add((hook, orig));
         }
 
         private static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args)
@@ -49,15 +59,7 @@ namespace MonoMod.RuntimeDetour.HookGen
                 method.Invoke(self, BindingFlags.DoNotWrapExceptions, null, args, null);
                 return;
             }
-            var hook = hooks[method][index];
-            var origType = hook.Method.GetParameters()[0].ParameterType;
-            var parameters = origType.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
-            Action<object[]> next = method.IsStatic
-                ? origArgs => CallHook(method, index - 1, null, origArgs)
-                : origArgs => CallHook(method, index - 1, origArgs[0], origArgs.Skip(1).ToArray());
-            var orig = Expression.Lambda(origType,
-                Expression.Invoke(Expression.Constant(next), Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object))))),
-                parameters).Compile();
+            var (hook, orig) = hooks[method][index];
             var hookArgs = method.IsStatic ? args.Prepend(orig) : args.Prepend(self).Prepend(orig);
             hook.Method.Invoke(hook.Target, BindingFlags.DoNotWrapExceptions, null, hookArgs.ToArray(), null);
         }
