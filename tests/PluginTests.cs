@@ -165,8 +165,8 @@ public class PluginTests
 
         foreach (var skinName in new[] { "DefDemomanEnforcerBlue", "DefDemomanEnforcerRed" })
             Assert.Contains($"[Warning:DemomanEnforcer] Failed to add \"{skinName}\" {warning}", log);
-        var bodyModel = body.GetComponentInChildren<ModelSkinController>();
-        Assert.Equal(bodySkins, bodyModel ? bodyModel.skins.Length : 0);
+        var bodyController = body.GetComponentInChildren<ModelSkinController>();
+        Assert.Equal(bodySkins, bodyController ? bodyController.skins.Length : 0);
         var lobbyController = lobbyModel.GetComponent<ModelSkinController>();
         Assert.Equal(lobbySkins, lobbyController ? lobbyController.skins.Length : 0);
     }
