@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.IO;
-using System.Security.Permissions;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -10,7 +8,6 @@ using MonoMod.RuntimeDetour.HookGen;
 using BepInEx;
 using BepInEx.Logging;
 using RoR2;
-using Path = System.IO.Path;
 using RoR2.ContentManagement;
 using MwSkinAdditions;
 
@@ -125,7 +122,6 @@ namespace DemomanEnforcer
         {
             // Includes inactive children, so disabled renderers can still be matched by name.
             var renderers = mdl.GetComponentsInChildren<Renderer>(true);
-            var lights = mdl.GetComponentsInChildren<Light>(true);
 
             var skin = ScriptableObject.CreateInstance<SkinDef>();
     
@@ -402,7 +398,6 @@ namespace DemomanEnforcer
         private static SkinDef CreateEnforcer2BodyDefDemomanEnforcerRedSkin(GameObject mdl, ModelSkinController skinController)
         {
             var renderers = mdl.GetComponentsInChildren<Renderer>(true);
-            var lights = mdl.GetComponentsInChildren<Light>(true);
 
             var skin = ScriptableObject.CreateInstance<SkinDef>();
     

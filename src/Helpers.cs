@@ -1,6 +1,4 @@
-using RoR2;
 using System;
-using System.Resources;
 using UnityEngine;
 
 namespace DemomanEnforcer;

@@ -265,10 +265,6 @@ namespace UnityEngine
         public Transform[] bones = [];
     }
 
-    public class Light : Behaviour
-    {
-    }
-
     /// <summary>
     /// A bundle read from a list of asset names, one a line. Each asset is an empty object of the
     /// type asked for, named after its file, the same object every time its name is asked for.
