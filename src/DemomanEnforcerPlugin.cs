@@ -266,12 +266,12 @@ namespace DemomanEnforcer
         private static void AddEnforcer2BodyDefDemomanEnforcerBlueSkin()
         {
             var bodyName = "Enforcer2Body";
-            var skinNameToken = "DefDemomanEnforcerBlue";
+            var skinName = "DefDemomanEnforcerBlue";
 
             var bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
             if (!bodyPrefab)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin because \"{bodyName}\" doesn't exist");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin because \"{bodyName}\" doesn't exist");
                 return;
             }
             
@@ -280,7 +280,7 @@ namespace DemomanEnforcer
                 var modelLocator = bodyPrefab.GetComponent<ModelLocator>();
                 if (!modelLocator)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\" because it doesn't have \"ModelLocator\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\" because it doesn't have \"ModelLocator\" component");
                     // This return, like the one below, leaves the whole method, so the lobby skin
                     // is not attempted either. An exception, by contrast, is caught and the lobby
                     // block still runs.
@@ -293,7 +293,7 @@ namespace DemomanEnforcer
                 var modelSkinController = mdl ? mdl.GetComponent<ModelSkinController>() : null;
                 if (!modelSkinController)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
                     return;
                 }
                 
@@ -314,21 +314,21 @@ namespace DemomanEnforcer
                 // inner ElementException adds the element index.
                 if (e.InnerException is ElementException ee)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\"");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
                     InstanceLogger.LogWarning($"Field causing issue: {e.Message}, element: {ee.Index}");
                     InstanceLogger.LogWarning(ee.Message);
                     InstanceLogger.LogError(e.InnerException);
                 }
                 else
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\"");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
                     InstanceLogger.LogWarning($"Field causing issue: {e.Message}");
                     InstanceLogger.LogError(e.InnerException);
                 }
             }
             catch (Exception e)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
                 InstanceLogger.LogError(e);
             }
 
@@ -341,7 +341,7 @@ namespace DemomanEnforcer
                 var survivorDef = ContentManager.survivorDefs.FirstOrDefault(d => d.bodyPrefab == bodyPrefab);
                 if (!survivorDef)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\" because SurvivorDef doesn't exist");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\" because SurvivorDef doesn't exist");
                     return;
                 }
 
@@ -351,7 +351,7 @@ namespace DemomanEnforcer
                 
                 if (!modelSkinController)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
                     return;
                 }
                 
@@ -368,21 +368,21 @@ namespace DemomanEnforcer
             {
                 if (e.InnerException is ElementException ee)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\"");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\"");
                     InstanceLogger.LogWarning($"Field causing issue: {e.Message}, element: {ee.Index}");
                     InstanceLogger.LogWarning(ee.Message);
                     InstanceLogger.LogError(e.InnerException);
                 }
                 else
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\"");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\"");
                     InstanceLogger.LogWarning($"Field causing issue: {e.Message}");
                     InstanceLogger.LogError(e.InnerException);
                 }
             }
             catch (Exception e)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\"");
                 InstanceLogger.LogError(e);
             }
         }
@@ -532,12 +532,12 @@ namespace DemomanEnforcer
         private static void AddEnforcer2BodyDefDemomanEnforcerRedSkin()
         {
             var bodyName = "Enforcer2Body";
-            var skinNameToken = "DefDemomanEnforcerRed";
+            var skinName = "DefDemomanEnforcerRed";
 
             var bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
             if (!bodyPrefab)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin because \"{bodyName}\" doesn't exist");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin because \"{bodyName}\" doesn't exist");
                 return;
             }
             
@@ -546,7 +546,7 @@ namespace DemomanEnforcer
                 var modelLocator = bodyPrefab.GetComponent<ModelLocator>();
                 if (!modelLocator)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\" because it doesn't have \"ModelLocator\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\" because it doesn't have \"ModelLocator\" component");
                     return;
                 }
 
@@ -555,7 +555,7 @@ namespace DemomanEnforcer
                 var modelSkinController = mdl ? mdl.GetComponent<ModelSkinController>() : null;
                 if (!modelSkinController)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
                     return;
                 }
                 
@@ -570,21 +570,21 @@ namespace DemomanEnforcer
             {
                 if (e.InnerException is ElementException ee)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\"");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
                     InstanceLogger.LogWarning($"Field causing issue: {e.Message}, element: {ee.Index}");
                     InstanceLogger.LogWarning(ee.Message);
                     InstanceLogger.LogError(e.InnerException);
                 }
                 else
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\"");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
                     InstanceLogger.LogWarning($"Field causing issue: {e.Message}");
                     InstanceLogger.LogError(e.InnerException);
                 }
             }
             catch (Exception e)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
                 InstanceLogger.LogError(e);
             }
 
@@ -593,7 +593,7 @@ namespace DemomanEnforcer
                 var survivorDef = ContentManager.survivorDefs.FirstOrDefault(d => d.bodyPrefab == bodyPrefab);
                 if (!survivorDef)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\" because SurvivorDef doesn't exist");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\" because SurvivorDef doesn't exist");
                     return;
                 }
 
@@ -602,7 +602,7 @@ namespace DemomanEnforcer
                 
                 if (!modelSkinController)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
                     return;
                 }
                 
@@ -617,21 +617,21 @@ namespace DemomanEnforcer
             {
                 if (e.InnerException is ElementException ee)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\"");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\"");
                     InstanceLogger.LogWarning($"Field causing issue: {e.Message}, element: {ee.Index}");
                     InstanceLogger.LogWarning(ee.Message);
                     InstanceLogger.LogError(e.InnerException);
                 }
                 else
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\"");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\"");
                     InstanceLogger.LogWarning($"Field causing issue: {e.Message}");
                     InstanceLogger.LogError(e.InnerException);
                 }
             }
             catch (Exception e)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" lobby skin to \"{bodyName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" lobby skin to \"{bodyName}\"");
                 InstanceLogger.LogError(e);
             }
         }
