@@ -36,7 +36,7 @@ public static class BoneTransformations
             new(LOWER_ARM_L, Vector3.one * 0.63f, Vector3.zero),
             new(UPPER_ARM_R, Vector3.one * 1.59f, new(0.26f, 0.13f, -0.03f), parent: CHEST),
             new(LOWER_ARM_R, Vector3.one * 0.63f, Vector3.zero),
-            new(MUZZLE_GUN, Vector3.one, new(-0.2f, -0.13f, default),
+            new(MUZZLE_GUN, Vector3.one, new(-0.2f, -0.13f, 0f),
                 TransformContexts.Destination),
         ];
     }

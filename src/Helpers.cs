@@ -103,7 +103,7 @@ public class RemoveClone : MonoBehaviour
     public void Awake()
     {
         var name = base.name;
-        var index = name.Length - "(Clone)".Length - 0;
+        var index = name.Length - "(Clone)".Length;
         base.name = name[..index];
     }
 }

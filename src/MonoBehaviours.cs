@@ -15,8 +15,8 @@ public class InsertBones : MonoBehaviour
     public void Awake()
     {
         // Paths are resolved from the skin's model root.
-        var root = base.GetComponentInParent<ModelSkinController>().transform;
-        var after = root.transform.Find(afterPath);
+        var root = GetComponentInParent<ModelSkinController>().transform;
+        var after = root.Find(afterPath);
         foreach (var path in rendererPaths)
         {
             if (root.Find(path)?.GetComponent<SkinnedMeshRenderer>() is not SkinnedMeshRenderer renderer)
@@ -46,7 +46,7 @@ public class InsertBones : MonoBehaviour
             var bones = renderer.bones;
             // Removal starts at this object's transform, so it must be the first entry of
             // newBones.
-            var index = Array.IndexOf(bones, base.transform);
+            var index = Array.IndexOf(bones, transform);
             Array.Copy(bones, index + newBones.Count, bones, index, bones.Length - index - newBones.Count);
             Array.Resize(ref bones, bones.Length - newBones.Count);
             renderer.bones = bones;
@@ -61,11 +61,11 @@ public class AddDynamicColliders : MonoBehaviour
 
     public void Awake()
     {
-        var root = base.GetComponentInParent<ModelSkinController>().transform;
+        var root = GetComponentInParent<ModelSkinController>().transform;
         foreach (var pair in pathPairs)
         {
             // An empty path1 means this object itself. path2 is resolved from the skin root.
-            var receiver = pair.path1 == string.Empty ? base.transform : base.transform.Find(pair.path1);
+            var receiver = pair.path1 == string.Empty ? transform : transform.Find(pair.path1);
             var collider = root.Find(pair.path2);
             // A pair with a missing transform or component is skipped without error.
             if (receiver &&
