@@ -281,8 +281,9 @@ namespace UnityEngine
             {
                 for (var line = reader.ReadLine(); line is not null; line = reader.ReadLine())
                 {
-                    if (line.Trim().Length > 0)
-                        bundle.assets[line.Trim()] = null;
+                    var assetName = line.Trim();
+                    if (assetName.Length > 0)
+                        bundle.assets[assetName] = null;
                 }
             }
             loaded.Add(bundle);
